@@ -41,6 +41,16 @@ namespace LanreMex
 
 	}
 
+	public enum CombatAreaVehicles
+	{
+		Land = 0,
+		Sea = 1,
+		Planes = 2,
+		Choppers = 3,
+		All = 4,
+		PlanesAndChoppers = 5
+	}
+
 	public class CombatArea
 	{
 		public List<CombatAreaPoint> Points {get;set;}

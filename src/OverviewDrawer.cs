@@ -866,12 +866,8 @@ namespace LanreMex
                     int sgid = allSgid[j].Group;
 
                     // For route i+1, this keeps entries on that route or on route 0 whatever their
-                    // group. It also keeps any positive group from other routes.
+                    // group.
                     if (allSgid[j].Route == (i + 1) || allSgid[j].Route == 0)
-                    {
-                        ungroupedSgid.Add(sgid);
-                    }
-                    else if (sgid > 0)
                     {
                         ungroupedSgid.Add(sgid);
                     }
@@ -934,7 +930,7 @@ namespace LanreMex
 
         /// <summary>
         /// Builds one sorted control-point list per route, from 1 up to the highest route number.
-        /// Points without a valid SGID, and route-0 points with a positive group, are added to
+        /// Points without a valid SGID, and route-0 points whatever their group, are added to
         /// every route's list.
         /// </summary>
         private static List<List<GPO.ControlPoint>> getRoutes(List<GPO.ControlPoint> cplist)
@@ -965,7 +961,7 @@ namespace LanreMex
                     {
                         tempCP.Add(cplist[j]);
                     }
-                    else if (cplist[j].sgid.Route == 0 && cplist[j].sgid.Group > 0)
+                    else if (cplist[j].sgid.Route == 0)
                     {
                         tempCP.Add(cplist[j]);
                     }

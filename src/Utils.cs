@@ -1,5 +1,4 @@
 using ICSharpCode.SharpZipLib.Zip;
-using LanreMex.GPO;
 using LanreMex.Properties;
 using System;
 using System.IO;
