@@ -202,8 +202,8 @@ namespace LanreMex
 		/// <summary>
 		/// Scans a GPO script line by line and fills in the init file name, team names, spawnable
 		/// assets, control points with positions, and combat areas. Errors is always returned
-		/// empty. Several blocks read ahead from the file, so a block that ends at end of file
-		/// throws on a null line.
+		/// empty. Several blocks read ahead from the file, and a block that ends at end of file
+		/// ends there as at a blank line.
 		/// </summary>
 		public static GPOItems parseGPO(String gpo, String modDir, String locLanguage, String mapFolder, String gamemode, String layer, out List<String> errors)
 		{
@@ -229,9 +229,10 @@ namespace LanreMex
 
 				//Parse team faction assets
 
-				String line;
-				while ((line = gpoFile.ReadLine()) != null)
+				String line, nextLine = null;
+				while ((line = nextLine ?? gpoFile.ReadLine()) != null)
 				{
+					nextLine = null;
 					// Lines whose first word is Rem are skipped entirely, whatever the case.
 					if (!Regex.IsMatch(line, @"^\s*?Rem.*", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant | RegexOptions.Compiled))
 					{
@@ -272,7 +273,7 @@ namespace LanreMex
 							do
 							{
 								cache.Add(line);
-								line = gpoFile.ReadLine();
+								line = gpoFile.ReadLine() ?? String.Empty;
 							}
 							while (!String.IsNullOrWhiteSpace(line.ToLowerInvariant()));
 
@@ -336,7 +337,7 @@ namespace LanreMex
 							do
 							{
 								cache.Add(line);
-								line = gpoFile.ReadLine();
+								line = gpoFile.ReadLine() ?? String.Empty;
 							}
 							while (!String.IsNullOrWhiteSpace(line.ToLowerInvariant()));
 
@@ -426,7 +427,7 @@ namespace LanreMex
 									do
 									{
 										cache.Add(line);
-										line = gpoFile.ReadLine();
+										line = gpoFile.ReadLine() ?? String.Empty;
 									}
 									while (!String.IsNullOrWhiteSpace(line.ToLowerInvariant()));
 
@@ -462,7 +463,7 @@ namespace LanreMex
 							List<string> cache3 = new List<string>();
 							// The read continues while lines are blank or begin with "combatarea".
 							// It stops at the first other line or at end of file, and that line is
-							// not processed by the remaining checks in this iteration.
+							// handed to the next iteration as nextLine.
 							Func<bool> func = () => { line = gpoFile.ReadLine(); if (line == null) { return false; } return (String.IsNullOrWhiteSpace(line) || line.ToLowerInvariant().StartsWith("combatarea")); };
 							cache.Clear();
 							do
@@ -533,6 +534,7 @@ namespace LanreMex
 							}
 							if (curArea != null)
 								combatAreas.Add(curArea);
+							nextLine = line;
 
 							objects.CombatAreas = combatAreas;
 

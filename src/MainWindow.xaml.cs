@@ -144,6 +144,8 @@ namespace LanreMex
             else
             {
                 this.checkBox_selectRoute.IsEnabled = false; 
+                this.checkBox_selectRoute.IsChecked = false;
+                overviewHelper.selectRoutes = false;
             }
         }
 
@@ -153,8 +155,8 @@ namespace LanreMex
         }
 
         /// <summary>
-        /// Route checking excludes point names and route drawing. Turning it on clears both boxes
-        /// and both flags so the UI and overviewHelper stay in step.
+        /// Route checking excludes point names and route drawing. Turning it on clears both boxes,
+        /// Select routes and their flags so the UI and overviewHelper stay in step.
         /// </summary>
         private void checkBox_checkRoutes_Click(object sender, RoutedEventArgs e)
         {
@@ -165,6 +167,10 @@ namespace LanreMex
                 this.checkBox_routes.IsChecked = false;
                 overviewHelper.cpNames = false;
                 overviewHelper.routes = false;
+
+                this.checkBox_selectRoute.IsEnabled = false;
+                this.checkBox_selectRoute.IsChecked = false;
+                overviewHelper.selectRoutes = false;
             }
         }
 

@@ -439,7 +439,7 @@ namespace LanreMex
                                         }
                                         else
                                         {
-                                            g.FillEllipse(new SolidBrush(Color.FromArgb(60, 0, 0, 255)), Convert.ToInt32(position_x / uniformPPM_x + center_x - uniformRadius_x), Convert.ToInt32(center_y - (position_y / uniformPPM_y) - uniformRadius_y), (int)uniformDiameter_y, (int)uniformDiameter_y);
+                                            g.FillEllipse(new SolidBrush(Color.FromArgb(60, 0, 0, 255)), Convert.ToInt32(position_x / uniformPPM_x + center_x - uniformRadius_x), Convert.ToInt32(center_y - (position_y / uniformPPM_y) - uniformRadius_y), (int)uniformDiameter_x, (int)uniformDiameter_y);
                                         }
                                     }
 
@@ -776,7 +776,9 @@ namespace LanreMex
                         VehiclesDrawer.drawVehicles(g, gpoItems[i], 400, 820);
                     }
 
-                    Image doneImage = Image.FromHbitmap(bitmap.GetHbitmap());
+                    IntPtr hBitmap = bitmap.GetHbitmap();
+                    Image doneImage = Image.FromHbitmap(hBitmap);
+                    Utils.DeleteObject(hBitmap);
 
                     // Gallery output is a JPEG with a different file-name prefix. Otherwise the
                     // output is a PNG. Either way the name carries the mode and layer.

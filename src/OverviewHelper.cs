@@ -34,7 +34,7 @@ namespace LanreMex
         string[] selectedMapNames;
         /// <summary>
         /// Set by the progress window when it closes during a run. generate checks it when each map
-        /// starts.
+        /// starts, and clears it once every map has ended.
         /// </summary>
         public bool cancelling = false;
         string locLanguage;
@@ -55,12 +55,13 @@ namespace LanreMex
         {
             // The game's key is read through the 32-bit registry view, so it is found under the
             // same path whatever the bitness of this process.
-            RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            RegistryKey prKey = localKey.OpenSubKey(@"SOFTWARE\Electronic Arts\EA Games\Battlefield 2");
-
-            // Falls back to English when the key or value is absent. The chosen language must have
-            // a folder under localization.
-            locLanguage = prKey != null ? (string)prKey.GetValue("Language", "English") : "English";
+            using (RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+            using (RegistryKey prKey = localKey.OpenSubKey(@"SOFTWARE\Electronic Arts\EA Games\Battlefield 2"))
+            {
+                // Falls back to English when the key or value is absent. The chosen language must
+                // have a folder under localization.
+                locLanguage = prKey != null ? (string)prKey.GetValue("Language", "English") : "English";
+            }
 
             if (String.IsNullOrWhiteSpace(modDir))
             {
@@ -197,12 +198,13 @@ namespace LanreMex
 
         /// <summary>
         /// Runs on the progress window's background thread, with maps processed in parallel and
-        /// every UI update sent through progressMethods. If an extraction fails, that map's body
+        /// every UI update sent through progressMethods. If an extraction or copy fails, that map's body
         /// returns early, so its temp folder stays and the bar does not advance for it.
         /// </summary>
         public void generate()
         {
             string routeFails = "";
+            object routeFailsLock = new object();
             progressMethods.initializeTime();
             Stopwatch time = new Stopwatch();
             time.Start();
@@ -215,7 +217,6 @@ namespace LanreMex
             {
                 if (cancelling)
                 {
-                    cancelling = false;
                     return;
                 }
 
@@ -244,6 +245,7 @@ namespace LanreMex
                         catch(Exception e)
                         {
                             progressMethods.showMessage(e.Message, "Copy Error", System.Drawing.SystemIcons.Error);
+                            return;
                         }
                     }
 
@@ -262,7 +264,8 @@ namespace LanreMex
                     gpoList.Add(GPO.parseGPO(String.Format(@"{0}\{1}\temp\{2}\GamePlayObjects.con", outputDir, selectedMapFolders[i], gamemodes[j]), modDir, locLanguage, selectedMapFolders[i], gpmGamemode, gpmLayer, out fails));
                     
                     if(fails.Count > 0)
-                        routeFails += String.Join("\n", fails) + "\n";
+                        lock (routeFailsLock)
+                            routeFails += String.Join("\n", fails) + "\n";
                 }
 
                 // gpoItemsArray[j] belongs to gamemodes[j]. The init loop below depends on that
@@ -289,6 +292,7 @@ namespace LanreMex
                     catch (Exception e)
                     {
                         progressMethods.showMessage(e.Message, "Copy Error", System.Drawing.SystemIcons.Error);
+                        return;
                     }
                 }
 
@@ -309,6 +313,7 @@ namespace LanreMex
                         catch (Exception e)
                         {
                             progressMethods.showMessage(e.Message, "Copy Error", System.Drawing.SystemIcons.Error);
+                            return;
                         }
                     }
                     // "init.con" finds the extracted Init.con because Windows paths ignore case.
@@ -335,6 +340,7 @@ namespace LanreMex
                         catch (Exception e)
                         {
                             progressMethods.showMessage(e.Message, "Copy Error", System.Drawing.SystemIcons.Error);
+                            return;
                         }
                     }
                 }
@@ -342,7 +348,9 @@ namespace LanreMex
                 {
                     // The drawer's returned text is added to the error list. An exception is
                     // shown, and the map still goes on to cleanup.
-                    routeFails += OverviewDrawer.drawOverview(selectedMapNames[i], initItemsArray, gamemodes, gpoItemsArray, String.Format(@"{0}\{1}", outputDir, selectedMapFolders[i]), cpNames, routes, checkRoutes, selectRoutes, galleryStyle, drawCA, zoomMinimap, progress);
+                    string drawnFails = OverviewDrawer.drawOverview(selectedMapNames[i], initItemsArray, gamemodes, gpoItemsArray, String.Format(@"{0}\{1}", outputDir, selectedMapFolders[i]), cpNames, routes, checkRoutes, selectRoutes, galleryStyle, drawCA, zoomMinimap, progress);
+                    lock (routeFailsLock)
+                        routeFails += drawnFails;
                 }
                 catch(Exception e)
                 {
@@ -363,6 +371,7 @@ namespace LanreMex
                 time.Restart();
             });
 
+            cancelling = false;
             time.Stop();
             progressMethods.stopTime();
             // Runs once every iteration has ended, whether it finished or returned early.

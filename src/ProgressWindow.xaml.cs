@@ -153,7 +153,7 @@ namespace LanreMex
                 }
             }
 
-            double avg = Math.Round(sum / sumCounter);
+            double avg = sumCounter > 0 ? Math.Round(sum / sumCounter) : 0;
             timeRemaining = avg * length * (1 - ((i + 1) / length));
         }
 
@@ -210,11 +210,13 @@ namespace LanreMex
 
         /// <summary>
         /// A run that reached setComplete leaves the window open to show the results. Any other
-        /// ending closes it.
+        /// ending closes it, after showing the error if generate threw one.
         /// </summary>
         void bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             hasBegun = false;
+            if (e.Error != null)
+                MessageBox.Show(e.Error.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             if (!isComplete)
                 Close();
         }

@@ -10,6 +10,9 @@ namespace LanreMex {
     /// File helpers that report failures through ProgressMethods instead of throwing.
     /// </summary>
     class Utils {
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Blocks until nconvert.exe exits; the executable is resolved from the working directory
         /// or PATH. The exit code is not checked, so a failed conversion goes unnoticed here.
@@ -101,9 +104,8 @@ namespace LanreMex {
                         string name = Path.GetFileName(splitName[splitName.Length - 1]);
 
                         if (!String.IsNullOrWhiteSpace(name)) {
-                            // The filter is lowercased but name is not, so a name with capitals
-                            // does not match a lowercase filter.
-                            if (fileFilter == "NO_FILE_FILTER" || name.Contains(fileFilter.ToLower())) {
+                            // Name and filter are both lowercased, so the match ignores case.
+                            if (fileFilter == "NO_FILE_FILTER" || name.ToLower().Contains(fileFilter.ToLower())) {
                                 try {
                                     using (FileStream outputFile = File.Create(String.Format("{0}/{1}", outputDir, name))) {
 

@@ -21,15 +21,16 @@ namespace LanreMex {
         public void showMessage(string text, string title, Icon icon) {
             this.textBox_text.Text = text;
             this.Title = title;
-            // The GDI bitmap handle returned by GetHbitmap is never released, so each call holds
-            // one handle until the process exits.
-            this.image_icon.Source = GetBitmapSource(icon.ToBitmap());
+            using (System.Drawing.Bitmap bitmap = icon.ToBitmap())
+                this.image_icon.Source = GetBitmapSource(bitmap);
             this.ShowDialog();
         }
 
         private BitmapSource GetBitmapSource(System.Drawing.Bitmap _image) {
             System.Drawing.Bitmap image = _image;
-            BitmapSource bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(image.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            IntPtr hBitmap = image.GetHbitmap();
+            BitmapSource bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            Utils.DeleteObject(hBitmap);
             return bitmapSource;
         }
 

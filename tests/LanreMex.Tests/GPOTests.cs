@@ -75,6 +75,22 @@ namespace LanreMex.Tests
         }
 
         [Fact]
+        public void parseGPO_keepsBlocksThatEndTheFileOrFollowCombatAreas()
+        {
+            // A spawner, a control point and a position block may end the file with no blank line.
+            Assert.Equal(new[] { "ru_jep_uaz" }, TestMap.parse("ObjectTemplate.create ObjectSpawner sp_end\nObjectTemplate.setObjectTemplate 1 ru_jep_uaz").team1Assets);
+            GPO.ControlPoint positioned = TestMap.parse("ObjectTemplate.create ControlPoint cp_end\n\nObject.create cp_end\nObject.absolutePosition 10/0/20").cps[0];
+            Assert.Equal(10, positioned.position.x);
+            Assert.Equal(20, positioned.position.y);
+
+            // The line that ends a combat area section is parsed like any other.
+            GPO.GPOItems items = TestMap.parse("CombatAreaManager.use 1\nCombatArea.create ca\nCombatArea.addAreaPoint 0/0\nObjectTemplate.create ControlPoint cp_after\nObjectTemplate.team 2");
+            Assert.Single(items.CombatAreas[0].Points);
+            Assert.Equal(new[] { "cp_after" }, items.cps.Select(cp => cp.cp));
+            Assert.Equal(2u, items.cps[0].team);
+        }
+
+        [Fact]
         public void SupplyGroupID_splitsGroupRandomRouteAndRejectsZero()
         {
             SupplyGroupID sgid = new SupplyGroupID(312);

@@ -73,18 +73,18 @@ CombatArea.addAreaPoint 0/0
             return dir;
         }
 
-        public static String writeModDir()
+        public static String writeModDir(String gpo = Gpo)
         {
             String modDir = newFolder();
             Directory.CreateDirectory(Path.Combine(modDir, "localization", "English"));
             File.WriteAllText(Path.Combine(modDir, "localization", "English", "pr.utxt"), "CPNAME_other_x \x1b\x1bOther\nCPNAME_testmap_aas_t1main \x1b\x1bRussian Main\n");
-            File.WriteAllText(Path.Combine(modDir, "GamePlayObjects.con"), Gpo);
+            File.WriteAllText(Path.Combine(modDir, "GamePlayObjects.con"), gpo);
             return modDir;
         }
 
-        public static GPO.GPOItems parse()
+        public static GPO.GPOItems parse(String gpo = Gpo)
         {
-            String modDir = writeModDir();
+            String modDir = writeModDir(gpo);
             List<String> errors;
             return GPO.parseGPO(Path.Combine(modDir, "GamePlayObjects.con"), modDir, "English", "testmap", "aas", "64", out errors);
         }
