@@ -198,8 +198,8 @@ namespace LanreMex
 
         /// <summary>
         /// Runs on the progress window's background thread, with maps processed in parallel and
-        /// every UI update sent through progressMethods. If an extraction or copy fails, that map's body
-        /// returns early, so its temp folder stays and the bar does not advance for it.
+        /// every UI update sent through progressMethods. If an extraction or copy fails, that map's
+        /// body returns early, so its temp folder stays and the bar does not advance for it.
         /// </summary>
         public void generate()
         {
