@@ -29,7 +29,7 @@ namespace LanreMex
                 {
                     List<uint> existingUIDs = new List<uint>();
                     List<uint> existingUIDs2 = new List<uint>();
-                    float mapSize = (float)initItems[i].mapSize;
+                    float mapSize = initItems[i].mapSize;
                     // World coordinates are centred on the origin, so each axis runs from
                     // -mapSize/2 to +mapSize/2. For example, mapSize 2048 gives mapOffset 1024,
                     // and x runs from -1024 to 1024.
@@ -116,12 +116,12 @@ namespace LanreMex
                     // center_x is the output pixel where world x = 0 lands. world_x1 is shifted to
                     // the left edge, then the leftover width is split as a margin on each side. It
                     // reduces to -world_x1/ppm + (800 - (world_x2 - world_x1)/ppm) / 2.
-                    float center_x = (400.0f - (400.0f + world_x1 / uniformPPM_x)) + ((800f - ((world_x2 / (float)uniformPPM_x) + (400.0f - (400.0f + world_x1 / uniformPPM_x)))) / 2) + offset_x;
+                    float center_x = (400.0f - (400.0f + world_x1 / uniformPPM_x)) + ((800f - ((world_x2 / uniformPPM_x) + (400.0f - (400.0f + world_x1 / uniformPPM_x)))) / 2) + offset_x;
                     // center_y works the same way on the flipped Y axis. world_y1, the top, goes
                     // to 0 before the vertical margin is added. Every later plot uses center_y -
                     // y/ppm.
                     float center_y = world_y1 / uniformPPM_y;
-                    center_y += ((800f - (center_y - (world_y2 / (float)uniformPPM_y)))) / 2 + offset_y;
+                    center_y += ((800f - (center_y - (world_y2 / uniformPPM_y)))) / 2 + offset_y;
 
 
                     // With no combat areas, or when zoom is off, the whole minimap fills 800x800.
@@ -215,7 +215,7 @@ namespace LanreMex
                                     {
                                         // World to image: x/ppm + center_x, and center_y - y/ppm,
                                         // because Y is flipped.
-                                        points.Add(new PointF(point.X / (float)uniformPPM_x + center_x, center_y - (point.Y / (float)uniformPPM_y)));
+                                        points.Add(new PointF(point.X / uniformPPM_x + center_x, center_y - (point.Y / uniformPPM_y)));
                                     }
 
                                     // Magenta marks any combat area whose team is neither 1 nor 2.
@@ -616,7 +616,7 @@ namespace LanreMex
                                 // Co-op shows 60% of the init tickets, rounded down. For example,
                                 // 250 becomes 150.
                                 drawString(g, "| " + Math.Floor(initItems[i].ticketsTeam216 * 0.6), new Point(20 + (int)team2textWidth + 4, 890), Color.FromArgb(255, 255, 255, 255), System.Drawing.StringAlignment.Near, false, 14);
-                                drawString(g, "| " + Math.Floor((double)(initItems[i].ticketsTeam116 * 0.6)), new Point(20 + (int)team1textWidth + 4, 910), Color.FromArgb(255, 255, 255, 255), System.Drawing.StringAlignment.Near, false, 14);
+                                drawString(g, "| " + Math.Floor(initItems[i].ticketsTeam116 * 0.6), new Point(20 + (int)team1textWidth + 4, 910), Color.FromArgb(255, 255, 255, 255), System.Drawing.StringAlignment.Near, false, 14);
                             }
                             else
                             {

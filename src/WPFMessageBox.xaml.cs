@@ -26,8 +26,7 @@ namespace LanreMex {
             this.ShowDialog();
         }
 
-        private BitmapSource GetBitmapSource(System.Drawing.Bitmap _image) {
-            System.Drawing.Bitmap image = _image;
+        private BitmapSource GetBitmapSource(System.Drawing.Bitmap image) {
             IntPtr hBitmap = image.GetHbitmap();
             BitmapSource bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             Utils.DeleteObject(hBitmap);
