@@ -123,10 +123,10 @@ namespace LanreMex
 			public Position position;
 			public UInt32 uid;
 			
-			public ControlPoint(String cp1 = "", String cp2 = "", String loc = "", UInt32 r = 0, UInt32 t = 0,SupplyGroupID g = null, Boolean u = false, Boolean s = true, double x = 0.0, double y = 0.0, UInt32 i = 0)
+			public ControlPoint(String template = "", String name = "", String loc = "", UInt32 r = 0, UInt32 t = 0,SupplyGroupID g = null, Boolean u = false, Boolean s = true, double x = 0.0, double y = 0.0, UInt32 i = 0)
 			{
-				cp = cp1;
-				cpName = cp2;
+				cp = template;
+				cpName = name;
 				locName = loc;
 				radius = r;
 				team = t;
@@ -460,20 +460,20 @@ namespace LanreMex
 						//Process combat areas
 						if (line.ToLowerInvariant().Contains("combatareamanager.use 1") && !line.ToLowerInvariant().StartsWith("rem"))
 						{
-							List<string> cache3 = new List<string>();
+							List<string> areaLines = new List<string>();
 							// The read continues while lines are blank or begin with "combatarea".
 							// It stops at the first other line or at end of file, and that line is
 							// handed to the next iteration as nextLine.
-							Func<bool> func = () => { line = gpoFile.ReadLine(); if (line == null) { return false; } return (String.IsNullOrWhiteSpace(line) || line.ToLowerInvariant().StartsWith("combatarea")); };
+							Func<bool> readAreaLine = () => { line = gpoFile.ReadLine(); if (line == null) { return false; } return (String.IsNullOrWhiteSpace(line) || line.ToLowerInvariant().StartsWith("combatarea")); };
 							cache.Clear();
 							do
 							{
-								cache3.Add(line.ToLowerInvariant());	
+								areaLines.Add(line.ToLowerInvariant());	
 							}
-							while (func());
+							while (readAreaLine());
 
 							CombatArea curArea = null;
-							foreach (String content in cache3)
+							foreach (String content in areaLines)
 							{
 								// Each create closes the previous area, and the last area is added
 								// after the loop.

@@ -28,7 +28,7 @@ namespace LanreMex
                 for (uint i = 0; i < gamemodes.Length; i++)
                 {
                     List<uint> existingUIDs = new List<uint>();
-                    List<uint> existingUIDs2 = new List<uint>();
+                    List<uint> existingTextUIDs = new List<uint>();
                     float mapSize = initItems[i].mapSize;
                     // World coordinates are centred on the origin, so each axis runs from
                     // -mapSize/2 to +mapSize/2. For example, mapSize 2048 gives mapOffset 1024,
@@ -467,9 +467,9 @@ namespace LanreMex
                             {
                                 for (uint j = 0; j < routes[(int)r].Count; j++)
                                 {
-                                    if (!existingUIDs2.Contains(routes[(int)r][(int)j].uid))
+                                    if (!existingTextUIDs.Contains(routes[(int)r][(int)j].uid))
                                     {
-                                        existingUIDs2.Add(routes[(int)r][(int)j].uid);
+                                        existingTextUIDs.Add(routes[(int)r][(int)j].uid);
                                         double position_x = routes[(int)r][(int)j].position.x;
                                         double position_y = routes[(int)r][(int)j].position.y;
 
